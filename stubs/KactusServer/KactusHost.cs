@@ -78,11 +78,9 @@ namespace KactusServer
                         Message request = encoder.ReadMessage(new ArraySegment<byte>(Read(stream, ReadSize(stream))), buffers);
                         ArraySegment<byte> reply = encoder.WriteMessage(Dispatch(service, request), int.MaxValue, buffers);
                         stream.WriteByte(0x06);
-                        for (int size = reply.Count; ; size >>= 7)
-                        {
-                            stream.WriteByte((byte)(size < 0x80 ? size : (size & 0x7F) | 0x80));
-                            if (size < 0x80) break;
-                        }
+                        int size = reply.Count;
+                        for (; size >= 0x80; size >>= 7) stream.WriteByte((byte)(size | 0x80));
+                        stream.WriteByte((byte)size);
                         stream.Write(reply.Array, reply.Offset, reply.Count);
                     }
                     if (record == 0x07) stream.WriteByte(0x07);
@@ -90,6 +88,7 @@ namespace KactusServer
             }
             catch (IOException) { }
             catch (ObjectDisposedException) { }
+            lock (clients) clients.Remove(client);
             service.Ended = true;
         }
 

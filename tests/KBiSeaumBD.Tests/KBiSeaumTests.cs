@@ -11,7 +11,7 @@ namespace KBiSeaumBD.Tests
 {
     public class KBiSeaumTests : IDisposable
     {
-        private readonly string port;
+        private readonly int port;
         private KactusHost host;
         private readonly KBiSeaum server = new KBiSeaum();
         private object data;
@@ -23,11 +23,10 @@ namespace KBiSeaumBD.Tests
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
-            port = ((IPEndPoint)free.LocalEndpoint).Port.ToString();
+            port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
-            host = new KactusHost(int.Parse(port));
-            host.Start();
-            server.Set_Appserver("localhost", port);
+            StartHost();
+            server.Set_Appserver("localhost", port.ToString());
         }
 
         public void Dispose()
@@ -40,11 +39,16 @@ namespace KBiSeaumBD.Tests
             return server.ProgramLogin(new object[] { "ana", password }, out data, out error);
         }
 
+        private void StartHost()
+        {
+            host = new KactusHost(port);
+            host.Start();
+        }
+
         private void DropSession()
         {
             host.Stop();
-            host = new KactusHost(int.Parse(port));
-            host.Start();
+            StartHost();
         }
 
         [Fact]
@@ -60,7 +64,7 @@ namespace KBiSeaumBD.Tests
 
             host.Stop();
             KBiSeaum unreachable = new KBiSeaum();
-            unreachable.Set_Appserver("localhost", port);
+            unreachable.Set_Appserver("localhost", port.ToString());
             Assert.Equal(0, unreachable.ProgramLogin(new object[] { "ana", "secreto" }, out data, out error));
             Assert.Equal(0, data);
             Assert.Contains("localhost:" + port, error);

@@ -74,11 +74,9 @@ namespace KBiSeaumBD
 				object obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return obj == null ? DBNull.Value : obj;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-				InicializaServer();
-				object obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return obj == null ? DBNull.Value : obj;
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -493,14 +491,9 @@ namespace KBiSeaumBD
                 pDataOUT = arDataOUT2;
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                InicializaServer();
-				object[] arDataIN3 = (object[])pDataIN;
-				object[] arDataOUT3;
-                int result = com.EjecutarSQL(arDataIN3, out arDataOUT3, out pStError);
-                pDataOUT = arDataOUT3;
-                return result;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using KactusServer;
 using KBiSeaumBD;
 using Xunit;
@@ -49,6 +50,35 @@ namespace KBiSeaumBD.Tests
         {
             host.Stop();
             StartHost();
+        }
+
+        // Logs in through a relay to the host, then holds back the replies on that connection; later ones pass.
+        private KBiSeaum LoginAndHoldReplies()
+        {
+            TcpListener relay = new TcpListener(IPAddress.Loopback, 0);
+            relay.Start();
+            int opened = 0, held = 0;
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    NetworkStream downstream = (await relay.AcceptTcpClientAsync()).GetStream();
+                    NetworkStream upstream = new TcpClient("localhost", port).GetStream();
+                    int connection = opened++;
+                    _ = downstream.CopyToAsync(upstream);
+                    _ = Task.Run(async () =>
+                    {
+                        byte[] buffer = new byte[4096];
+                        for (int n; (n = await upstream.ReadAsync(buffer)) > 0; )
+                            if (connection >= held) await downstream.WriteAsync(buffer, 0, n);
+                    });
+                }
+            });
+            KBiSeaum client = new KBiSeaum();
+            client.Set_Appserver("localhost", ((IPEndPoint)relay.LocalEndpoint).Port.ToString());
+            client.ProgramLogin(new object[] { "ana", "secreto" }, out data, out error);
+            held = opened;
+            return client;
         }
 
         [Fact]
@@ -124,6 +154,11 @@ namespace KBiSeaumBD.Tests
             Assert.Equal(1, server.EjecutarSQL(new object[] { "SELECT 1" }, out data, out error));
             Assert.Equal(new object[] { "SELECT 1" }, data);
             Assert.Equal("", error);
+
+            KBiSeaum held = LoginAndHoldReplies();
+            Assert.Contains("El tiempo de inactividad ha sido superado",
+                Assert.Throws<COMException>(() => held.EjecutarSQL(new object[] { "INSERT" }, out data, out error)).Message);
+            Assert.Equal(2, host.Sessions.Count);
         }
 
         [Fact]
@@ -152,6 +187,11 @@ namespace KBiSeaumBD.Tests
             Assert.Equal(DBNull.Value, server.AS_ApplyUpdates("dsp", "delta", 0, out count, ref owner));
             Assert.Equal(0, count);
             Assert.Equal("delta", owner);
+
+            KBiSeaum held = LoginAndHoldReplies();
+            Assert.Contains("El tiempo de inactividad ha sido superado",
+                Assert.Throws<COMException>(() => held.AS_ApplyUpdates("dsp", "delta", 0, out count, ref owner)).Message);
+            Assert.Equal(2, host.Sessions.Count);
         }
 
         [Fact]

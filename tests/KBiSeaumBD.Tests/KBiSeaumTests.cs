@@ -53,7 +53,7 @@ namespace KBiSeaumBD.Tests
         }
 
         // Logs in through a relay to the host, then holds back the replies on that connection; later ones pass.
-        private KBiSeaum LoginAndHoldReplies()
+        private void LoginAndHoldReplies()
         {
             TcpListener relay = new TcpListener(IPAddress.Loopback, 0);
             relay.Start();
@@ -74,11 +74,9 @@ namespace KBiSeaumBD.Tests
                     });
                 }
             });
-            KBiSeaum client = new KBiSeaum();
-            client.Set_Appserver("localhost", ((IPEndPoint)relay.LocalEndpoint).Port.ToString());
-            client.ProgramLogin(new object[] { "ana", "secreto" }, out data, out error);
+            server.Set_Appserver("localhost", ((IPEndPoint)relay.LocalEndpoint).Port.ToString());
+            Login();
             held = opened;
-            return client;
         }
 
         [Fact]
@@ -155,9 +153,9 @@ namespace KBiSeaumBD.Tests
             Assert.Equal(new object[] { "SELECT 1" }, data);
             Assert.Equal("", error);
 
-            KBiSeaum held = LoginAndHoldReplies();
+            LoginAndHoldReplies();
             Assert.Contains("El tiempo de inactividad ha sido superado",
-                Assert.Throws<COMException>(() => held.EjecutarSQL(new object[] { "INSERT" }, out data, out error)).Message);
+                Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "INSERT" }, out data, out error)).Message);
             Assert.Equal(2, host.Sessions.Count);
         }
 
@@ -188,9 +186,9 @@ namespace KBiSeaumBD.Tests
             Assert.Equal(0, count);
             Assert.Equal("delta", owner);
 
-            KBiSeaum held = LoginAndHoldReplies();
+            LoginAndHoldReplies();
             Assert.Contains("El tiempo de inactividad ha sido superado",
-                Assert.Throws<COMException>(() => held.AS_ApplyUpdates("dsp", "delta", 0, out count, ref owner)).Message);
+                Assert.Throws<COMException>(() => server.AS_ApplyUpdates("dsp", "delta", 0, out count, ref owner)).Message);
             Assert.Equal(2, host.Sessions.Count);
         }
 

@@ -8,7 +8,7 @@ namespace KBiSeaumBD
     [ComVisible(true)]
     public interface IKBiSeaum
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         [ComVisible(true)]
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
@@ -50,8 +50,8 @@ namespace KBiSeaumBD
         private string g_Txterror;
 		
 		
-		private string g_valueA;
-        private string g_valueB;
+		private string g_host;
+        private string g_port;
 		
 		
 		string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
@@ -510,19 +510,19 @@ namespace KBiSeaumBD
 
         private void InicializaServer()
         {
-			Set_Appserver( g_valueA,  g_valueB);
+			Set_Appserver( g_host,  g_port);
 			int loginResult = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
 			if (loginResult == 1) throw new COMException(g_Txterror);
         }
 		
 		#endregion
 		
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
 
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKBiSeaumWCF>(valueA, valueB).Channel;		
+            g_host = host;
+            g_port = port;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKBiSeaumWCF>(host, port).Channel;		
 		}
 
         private void OnChannelFaulted(object sender, EventArgs e)

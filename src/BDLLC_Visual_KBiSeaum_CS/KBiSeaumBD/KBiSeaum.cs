@@ -417,8 +417,7 @@ namespace KBiSeaumBD
             try
             {
                 object[] arDataIN = (object[])pDataIN;
-                int result = com.GenerarRMT(arDataIN);
-                return result;
+                return com.GenerarRMT(arDataIN);
             }
             catch (FaultException e)
             {
